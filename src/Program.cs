@@ -24,7 +24,7 @@ namespace mailoauth2
             {
                 // Port 587 starts in plain text and is upgraded with STARTTLS, so the token is
                 // only sent after the channel is encrypted.
-                await client.ConnectAsync("smtp.office365.com", 587, SecureSocketOptions.StartTls);
+                await client.ConnectAsync(Global.SmtpHost, Global.SmtpPort, SecureSocketOptions.StartTls);
                 client.AuthenticationMechanisms.Remove("XOAUTH2");
                 var sasl = await AzureAuthAsync();
                 await client.AuthenticateAsync(sasl);
@@ -58,7 +58,7 @@ namespace mailoauth2
         {
             IConfidentialClientApplication confidentialClientApp = ConfidentialClientApplicationBuilder
                 .Create(AppId)
-                .WithAuthority($"https://login.microsoftonline.com/{TenantId}")
+                .WithAuthority($"{Global.Instance}/{TenantId}")
                 .WithClientSecret(AppSecret)
                 .Build();
             AuthenticationResult result = null;
