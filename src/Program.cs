@@ -75,6 +75,7 @@ namespace mailoauth2
                 // AADSTS70011 Invalid scope. The scope has to be of the form "https://resourceUrl/DirectoryAccess.PrimaryDomainManagement"
                 // Mitigation: change the scope to be as expected
                 System.Console.ReadLine();
+                throw;
             }
             // The username only goes into the SASL exchange alongside the token; the server
             // matches it against the mailbox the token is allowed to send as.

@@ -1,5 +1,4 @@
-// Stand-in for the two outside services the program uses: the Microsoft identity platform's
-// token endpoint (client-credentials flow) and the Office 365 SMTP server (STARTTLS, XOAUTH2).
+// Stand-in for the Microsoft identity platform's token endpoint and the Office 365 SMTP server.
 // Started by stubs/run: node office365.js KEY_FILE CERT_FILE.
 const crypto = require('crypto');
 const fs = require('fs');

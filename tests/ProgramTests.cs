@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
+using Microsoft.Identity.Client;
 using MimeKit;
 using Xunit;
 
@@ -12,7 +14,11 @@ namespace mailoauth2.Tests
         [Fact]
         public void SendsTheTestMessageFromTheSignedInUser()
         {
-            Assembly.Load("mailoauth2").EntryPoint.Invoke(null, new object[] { new string[0] });
+            var main = Assembly.Load("mailoauth2").EntryPoint;
+            var auth = main.DeclaringType.GetMethods(BindingFlags.NonPublic | BindingFlags.Static).Single(m => m.GetParameters().Length == 6);
+            Console.SetIn(new StringReader(""));
+            Assert.ThrowsAsync<MsalServiceException>(() => (Task)auth.Invoke(null, new object[] { "wrong", "wrong", "wrong", null, null, new[] { "s" } })).Wait();
+            main.Invoke(null, new object[] { new string[0] });
 
             var message = MimeMessage.Load(Directory.GetFiles(Environment.GetEnvironmentVariable("MAILBOX")).Single());
             Assert.Equal("test", message.Subject);
