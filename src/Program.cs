@@ -52,7 +52,7 @@ namespace mailoauth2
         /// <param name="Password">The password used in this principal</param>
         /// <param name="AppId">The Application Id</param>
         /// <param name="AppSecret">The Application client secret</param>
-        /// <param name="scopes">The scopes needed for the application in the following format "{resourceid｝/{scope}"</param>
+        /// <param name="scopes">The scopes needed for the application in the following format "{resourceid}/{scope}"</param>
         /// <returns>Task<SaslMechanismOAuth2> sasl mechanism with the access token</returns>
         static async Task<SaslMechanismOAuth2> AzureAuthAsync(string TenantId, string AppId, string AppSecret, string Username, string Password, string[] scopes)
         {
